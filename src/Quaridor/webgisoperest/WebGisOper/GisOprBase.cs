@@ -15,7 +15,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
             {
                 Directory.CreateDirectory(LogFilePath);
             }
-            LogFileName = LogFilePath + "\\" + LogFileName;
+            LogFileName = Path.Combine(LogFilePath, LogFileName);
             WriteLog(LogFileName, logdata);  
         }
         public static void WriteExcLog(string LogFilePath, string logdata)
@@ -26,7 +26,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
             {
                 Directory.CreateDirectory(LogFilePath);
             }
-            LogFileName = LogFilePath + "\\" + LogFileName;
+            LogFileName = Path.Combine(LogFilePath, LogFileName);
             WriteLog(LogFileName, logdata);  
         }
         /// <summary> 将日志信息追加写到指定文件</summary>

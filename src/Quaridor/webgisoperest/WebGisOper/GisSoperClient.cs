@@ -3,6 +3,7 @@ using System.Collections;
 using System.Xml;
 using System.Data;
 using System.Text;
+using System.IO;
 using Peldavia.MapgisK9.GisSever.Client.BasDefine;
 using Peldavia.MapgisK9.GisSever.Client.SerialDefine;
 
@@ -112,9 +113,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
                 {
                     return;
                 }
-                int pos = mapDir.LastIndexOf('\\');
-                logDir = mapDir.Remove(pos, mapDir.Length - pos);
-                logDir += @"\SysLog";
+                logDir = Path.Combine(Path.GetDirectoryName(mapDir), "SysLog");
             }
 
             LogOpr.WriteOprLog(logDir, logdata);
@@ -130,7 +129,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
             else
             {
                 if (HashErrMsg != null && errCode < HashErrMsg.Count)
-                    tmp += OprName + "失败，原因:" + Convert.ToString(HashErrMsg[errCode]);
+                    tmp += OprName + "失败，原因:" + Convert.ToString(HashErrMsg[errCode.ToString()]);
                 else
                     tmp += OprName + "失败，原因:no error message!";
             }
@@ -172,9 +171,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
                 {
                     return;
                 }
-                int pos = mapDir.LastIndexOf('\\');
-                logDir = mapDir.Remove(pos, mapDir.Length - pos);
-                logDir += @"\SysLog";
+                logDir = Path.Combine(Path.GetDirectoryName(mapDir), "SysLog");
             }
             string logdata = "错误位置:" + errPos + ",错误描述: " + errDesc;
             LogOpr.WriteExcLog(logDir, logdata);
@@ -308,13 +305,13 @@ namespace Peldavia.MapgisK9.GisSever.Client
                 errDescDir += @"\bin";
             }
 
-            string sFile = errDescDir + "\\" + XmlName;
+            string sFile = Path.Combine(errDescDir, XmlName);
             OperMsg = new Hashtable(100);
             ErrMsg = new Hashtable(100);
 
             string SonNote = string.Empty;
             string tmpStr = string.Empty;
-            int outValue;
+            string outValue;
             try
             {
                 XmlDocument doc = new XmlDocument();
@@ -334,7 +331,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
                             XmlElement code = (XmlElement)operCode;
                             tmpStr = code.GetAttribute("value");//获得value的属性值
                             if (tmpStr == "") continue;
-                            outValue = Convert.ToInt32(code.GetAttribute("name"));
+                            outValue = code.GetAttribute("name");
                             OperMsg.Add(outValue, tmpStr);
                         }
                     }
@@ -347,7 +344,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
                             XmlElement code = (XmlElement)errCode;
                             tmpStr = code.GetAttribute("value");//获得value的属性值
                             if (tmpStr == "") continue;
-                            outValue = Convert.ToInt32(code.GetAttribute("id"));
+                            outValue = code.GetAttribute("id");
 
                             ErrMsg.Add(outValue, tmpStr);
                         }

@@ -44,7 +44,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
                 //将对象序列化到流中
                 mySerializer.Serialize(memoryStream, OB);
 
-                byte[] buff = memoryStream.GetBuffer();
+                byte[] buff = memoryStream.ToArray();
                 memoryStream.Close();
                 System.Text.StringBuilder XmlStr = new System.Text.StringBuilder(200);
 
@@ -54,14 +54,14 @@ namespace Peldavia.MapgisK9.GisSever.Client
                 XmlStr.Append(tmp);
 
                 int atPos = tmp.IndexOf('>');
-                XmlStr.Remove(0, atPos + 3);
+                XmlStr.Remove(0, atPos + 1 + Environment.NewLine.Length);
 
-                int oldPos = atPos + 3;
+                int oldPos = atPos + 1 + Environment.NewLine.Length;
                 int pos2 = tmp.IndexOf("\">");
                 atPos = tmp.IndexOf("xmlns");
                 XmlStr.Remove(atPos - oldPos - 1, pos2 - atPos + 2);
 
-                XmlStr.Replace(">\r\n", ">");
+                XmlStr.Replace(">" + Environment.NewLine, ">");
                 XmlStr.Replace("> <", "><");
                 XmlStr.Replace(">  <", "><");
                 XmlStr.Append("\r\n");
