@@ -23,11 +23,8 @@ namespace Peldavia.MapgisK9.GisSever.Client
         public BaseResultInfo ProcessRequest(BaseSerialOper xmlOperObj)
         {
             BaseResultInfo rlt = new BaseResultInfo();
-            byte[] recdData = null;
-
-            recdData = SendRequest(xmlOperObj);
-            rlt.SetBaseResultInfo("", (short)ErrFlags.RIGHT_FLG);
-            string code = "";
+            byte[] recdData = SendRequest(xmlOperObj);
+            rlt.SetBaseResultInfo("", (int)ErrFlags.RIGHT_FLG);
             int pos, len;
             byte[] info;
 
@@ -36,7 +33,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
                 string ecode = this.GetLastErrCode();
                 if (ecode == "ErrNull")
                     ecode = "ErrCommunication";
-                rlt.SetBaseResultInfo(ecode, (short)ErrFlags.ERROR_FLG);
+                rlt.SetBaseResultInfo(ecode, (int)ErrFlags.ERROR_FLG);
                 return rlt;
             }
             pos = 0;
@@ -52,20 +49,18 @@ namespace Peldavia.MapgisK9.GisSever.Client
 
             if (tmp == null)
             {
-                rlt.SetBaseResultInfo("ErrXmlDeserialize", (short)ErrFlags.ERROR_FLG);
+                rlt.SetBaseResultInfo("ErrXmlDeserialize", (int)ErrFlags.ERROR_FLG);
                 return rlt;
             }
-            PwReturn re = new PwReturn();
-            rlt.SetBaseResultInfo("", (short)ErrFlags.RIGHT_FLG);
-            re = (PwReturn)tmp;
+            PwReturn re = (PwReturn)tmp;
+            rlt.SetBaseResultInfo("", (int)ErrFlags.RIGHT_FLG);
             if (re.flag != (short)ErrFlags.RIGHT_FLG)
             {
-                rlt.SetBaseResultInfo(re.code, (short)ErrFlags.ERROR_FLG);
+                rlt.SetBaseResultInfo(re.code, (int)ErrFlags.ERROR_FLG);
                 rlt.ErrDisc += re.errmsg;
             }
             else
             {
-                code = re.code;
                 pos++;
                 len -= pos;
                 if (len < 1) return rlt;

@@ -97,7 +97,6 @@ namespace Peldavia.MapgisK9.GisSever.Client
             writeUserLog = true;
             writeExceptionLog = true;
             oprFlish = true;
-            Guid aa = Guid.NewGuid();
         }
 
         /// <summary> 把用户操作数据写入日志文件 </summary>
@@ -220,7 +219,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
             result = gisOpr.ProcessRequest(xmlOper);
             result.edOprTime = DateTime.Now;
             result.stOprTime = operTime;
-            if (result.ErrFlag == (short)ErrFlags.ERROR_FLG)
+            if (result.ErrFlag == (int)ErrFlags.ERROR_FLG)
                 result.ErrDisc += GetErrDescByCode(result.RtnCode);
             return result;
         }
@@ -267,7 +266,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
             if (ResultInfo == null)
                 return 0;
 
-            if (ResultInfo.ErrFlag == (short)ErrFlags.RIGHT_FLG)
+            if (ResultInfo.ErrFlag == (int)ErrFlags.RIGHT_FLG)
             {
                 if (ResultInfo.unsettled)
                     return 2;
@@ -290,7 +289,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
                 double dTime = span.TotalMilliseconds / 1000;
                 string sTime = dTime.ToString();
                 opDesc += " Time:" + sTime + "sec ";
-                WriteUserOprLog((int)rtn, opDesc, ResultInfo.RtnCode);
+                WriteUserOprLog(rtn, opDesc, ResultInfo.RtnCode);
             }
             return rtn;
         }
@@ -319,7 +318,6 @@ namespace Peldavia.MapgisK9.GisSever.Client
                 XmlNodeList nodeFList = doc.SelectSingleNode(XmlFNode).ChildNodes;
                 foreach (XmlNode node in nodeFList)
                 {
-                    SonNote = string.Empty;
                     XmlElement son = (XmlElement)node;
                     SonNote = son.Name;
                     if (SonNote.Equals("OperCodes"))
@@ -327,7 +325,6 @@ namespace Peldavia.MapgisK9.GisSever.Client
                         XmlNodeList nodeOperCodeList = son.ChildNodes;
                         foreach (XmlNode operCode in nodeOperCodeList)
                         {
-                            tmpStr = string.Empty;
                             XmlElement code = (XmlElement)operCode;
                             tmpStr = code.GetAttribute("value");//获得value的属性值
                             if (tmpStr == "") continue;
@@ -340,7 +337,6 @@ namespace Peldavia.MapgisK9.GisSever.Client
                         XmlNodeList nodeErrCodeList = son.ChildNodes;
                         foreach (XmlNode errCode in nodeErrCodeList)
                         {
-                            tmpStr = string.Empty;
                             XmlElement code = (XmlElement)errCode;
                             tmpStr = code.GetAttribute("value");//获得value的属性值
                             if (tmpStr == "") continue;

@@ -94,11 +94,11 @@ namespace Peldavia.MapgisK9.GisSever.Client
                     offset += socket.SafeReceive(lenBuff, offset, lenBuff.Length - offset, SocketFlags.None);
 
                 int dataLen = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(lenBuff, 0));
-                if (dataLen < 0) throw new SocketException(10064);
+                if (dataLen < 0) throw new SocketException((int)SocketError.HostDown);
                 byte[] data;
                 using (MemoryStream received = new MemoryStream())
                 {
-                    byte[] chunk = new byte[(int)Math.Min((long)dataLen, MAX_BUF_LEN)];
+                    byte[] chunk = new byte[(int)Math.Min(dataLen, MAX_BUF_LEN)];
                     for (offset = 0; offset < dataLen; )
                     {
                         int bytes = socket.SafeReceive(chunk, 0, Math.Min(chunk.Length, dataLen - offset), SocketFlags.None);
@@ -108,7 +108,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
                     data = received.ToArray();
                 }
 
-                if (offset < dataLen) throw new SocketException(10064);
+                if (offset < dataLen) throw new SocketException((int)SocketError.HostDown);
 
                 socket.Shutdown(SocketShutdown.Both);
                 socket.Close();
@@ -142,7 +142,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
 
             //如果传进来的size为0，返回0说明send成功。
             //如果size不为0，返回<=0，就认为已经断开
-            if (size > 0 && bytes < 1) throw new SocketException(10064);
+            if (size > 0 && bytes < 1) throw new SocketException((int)SocketError.HostDown);
             return bytes;
         }
         /// <summary>
@@ -160,7 +160,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
 
             //如果传进来的size为0，返回0说明receive成功。
             //如果size不为0，返回<=0，就认为已经断开
-            if (size > 0 && bytes < 1) throw new SocketException(10064);
+            if (size > 0 && bytes < 1) throw new SocketException((int)SocketError.HostDown);
             return bytes;
         }
     }
