@@ -310,7 +310,7 @@ namespace Peldavia.MapgisK9.GisSever.Client
 
             string SonNote = string.Empty;
             string tmpStr = string.Empty;
-            string outValue;
+            string codeKey;
             try
             {
                 XmlDocument doc = new XmlDocument();
@@ -328,8 +328,8 @@ namespace Peldavia.MapgisK9.GisSever.Client
                             XmlElement code = (XmlElement)operCode;
                             tmpStr = code.GetAttribute("value");//获得value的属性值
                             if (tmpStr == "") continue;
-                            outValue = code.GetAttribute("name");
-                            OperMsg.Add(outValue, tmpStr);
+                            codeKey = code.GetAttribute("name");
+                            OperMsg.Add(codeKey, tmpStr);
                         }
                     }
                     else if (SonNote.Equals("ErrorCodes"))
@@ -340,9 +340,9 @@ namespace Peldavia.MapgisK9.GisSever.Client
                             XmlElement code = (XmlElement)errCode;
                             tmpStr = code.GetAttribute("value");//获得value的属性值
                             if (tmpStr == "") continue;
-                            outValue = code.GetAttribute("id");
+                            codeKey = code.GetAttribute("id");
 
-                            ErrMsg.Add(outValue, tmpStr);
+                            ErrMsg.Add(codeKey, tmpStr);
                         }
                     }
                 }

@@ -31,16 +31,16 @@ namespace Peldavia.MapgisK9.GisSever.Client
         }
         /// <summary> 将日志信息追加写到指定文件</summary>
         /// <param name="LogFileName">日志文件名</param>
-        /// <param name="logdata">担写入日志的数据</param>
+        /// <param name="logdata">待写入日志的数据</param>
         public static void WriteLog(string LogFileName, string logdata)
         {
             try
             {
-                string stream = "[" + DateTime.Now.ToString() + "]" + logdata;
+                string logLine = "[" + DateTime.Now.ToString() + "]" + logdata;
                 FileStream fs = new FileStream(LogFileName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                 fs.Seek(0, SeekOrigin.End);
                 StreamWriter writer = new StreamWriter(fs, System.Text.Encoding.Default);
-                writer.WriteLine(stream);
+                writer.WriteLine(logLine);
                 writer.Flush();
                 fs.Close();
             }

@@ -88,8 +88,8 @@ namespace Peldavia.MapgisK9.GisSever.Client
             reader.MoveToContent();/*
              * 取出根节点
              */
-            string refTypeType = nameSpace + "." + reader.Name;
-            Type myType = Type.GetType(refTypeType);
+            string typeName = nameSpace + "." + reader.Name;
+            Type myType = Type.GetType(typeName);
 
 
             try
